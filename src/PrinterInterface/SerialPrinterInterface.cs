@@ -13,7 +13,7 @@ namespace PrinterInterface
         #region Fields
         private SerialPort port;
         private string portname;
-        private bool isBusy = false;
+        private volatile bool isBusy = false;
         private Thread readingThread;
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace PrinterInterface
@@ -36,10 +37,10 @@ namespace PrinterInterface
                     IsTemperatureLine = true,
                     EventArgs = new TemperatureEventArgs( )
                     {
-                        ExtruderTemperature = float.Parse( match.Groups[ 1 ].Value ),
-                        ExtruderTemperatureTarget = float.Parse( match.Groups[ 2 ].Value ),
-                        BedTemperature = float.Parse( match.Groups[ 3 ].Value ),
-                        BedTemperatureTarget = float.Parse( match.Groups[ 4 ].Value )
+                        ExtruderTemperature = float.Parse( match.Groups[ 1 ].Value, CultureInfo.InvariantCulture ),
+                        ExtruderTemperatureTarget = float.Parse( match.Groups[ 2 ].Value, CultureInfo.InvariantCulture ),
+                        BedTemperature = float.Parse( match.Groups[ 3 ].Value, CultureInfo.InvariantCulture ),
+                        BedTemperatureTarget = float.Parse( match.Groups[ 4 ].Value, CultureInfo.InvariantCulture )
                     }
                 };
             } else {

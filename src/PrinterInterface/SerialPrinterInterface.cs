@@ -202,7 +202,8 @@ namespace PrinterInterface
                 port.Write(command);
                 port.Write("\n");
             } catch ( InvalidOperationException ) {
-                // not connected. Cant write to the printer.
+                // not connected. Cant write to the printer, so no "ok" will clear the flag.
+                isBusy = false;
             }
             // don't continue till the printer is no longer busy
             while (isBusy) { }

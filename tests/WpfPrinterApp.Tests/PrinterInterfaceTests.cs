@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.IO;
+using System.Threading.Tasks;
 using PrinterInterface;
 using Xunit;
 
@@ -20,6 +22,23 @@ namespace WpfPrinterApp.Tests
             var ok = GcodeParser.ProcessTemperatureResponse("ok");
             Assert.False(ok.IsTemperatureLine);
             Assert.Null(ok.EventArgs);
+
+            // The printer sends dot decimals whatever the machine's culture.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try {
+                Assert.Equal(201.3f, GcodeParser.ProcessTemperatureResponse("T:201.3 /210.0 B:59.8 /60.0").EventArgs.ExtruderTemperature);
+            } finally {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void CommandToAPortThatIsNotOpenReturns()
+        {
+            var sp = new SerialPrinterInterface("COM_TEST");
+
+            Assert.True(Task.Run(() => sp.SendCommand("M105")).Wait(5000));
         }
 
         [Fact]

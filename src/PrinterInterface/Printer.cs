@@ -83,7 +83,7 @@ namespace PrinterInterface
                     n = 0;
                 }
                 // Progress in tenths of a percent, e.g. line 250 of 1000 gives 250, shown as 25.0.
-                int progress = (1000 * CurrentLine) / TotalLineCount;
+                int progress = (int)((1000L * CurrentLine) / TotalLineCount);
                 if (progress != ProgressMillis) {
                     ProgressMillis = progress;
                     PrinterActions.SetProgress( progress );

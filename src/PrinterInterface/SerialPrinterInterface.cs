@@ -110,6 +110,7 @@ namespace PrinterInterface
                     else
                     {
                         Debugger.Log($"Failed to connect on port {port}");
+                        sp.Close();
                     }
                 }
             }

@@ -33,13 +33,14 @@ namespace WpfPrinterApp
         public static string GCODE_PATH = "gcode/temp.gcode";
         /// <summary>
         /// The endpoints are full URLs, so BaseAddress only matters for relative requests.
-        /// DefaultRequestHeaders on this shared client go with every request, including the QR
-        /// request.
+        /// DefaultRequestHeaders on this client go with every request to the print server; the
+        /// QR request has its own client, so the printer's key stays with the print server.
         /// </summary>
         private static readonly HttpClient http = new HttpClient
         {
             BaseAddress = new Uri(REMOTE)
         };
+        private static readonly HttpClient qrHttp = new HttpClient();
 
         public static string PrivateKey
         {
@@ -124,7 +125,7 @@ namespace WpfPrinterApp
         public static void Initialize()
         {
             http.DefaultRequestHeaders.Add("X-API-Key", "YOUR_API_KEY");
-            http.DefaultRequestHeaders.Add("X-Mashape-Key", Config.QR_API_KEY);
+            qrHttp.DefaultRequestHeaders.Add("X-Mashape-Key", Config.QR_API_KEY);
             Id = TryReadId();
             PrivateKey = TryReadPrivate();
 
@@ -187,7 +188,7 @@ namespace WpfPrinterApp
                 { "size", 300 }
             }), Encoding.UTF8, "application/json");
 
-            using (var res = await http.PostAsync("https://qr-generator.qrcode.studio/qr/custom", payload))
+            using (var res = await qrHttp.PostAsync("https://qr-generator.qrcode.studio/qr/custom", payload))
             {
                 var json = await res.Content.ReadAsStringAsync();
                 dynamic j = JsonConvert.DeserializeObject(json);

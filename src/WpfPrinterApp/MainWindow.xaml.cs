@@ -271,18 +271,23 @@ namespace WpfPrinterApp
 				return;
 
 			QRExitLabel.Content = "Loading QR...";
-			// The server result is prefixed with the scheme, so it is treated as a scheme-relative
-			// address.
-			string path = "https:" + await NetworkPrinter.GetQRCode(id);
-			BitmapImage imageSrc = new BitmapImage();
-			imageSrc.BeginInit();
-			imageSrc.UriSource = new Uri(path);
-			// OnLoad reads the whole image when initialisation ends instead of keeping the source
-			// open.
-			imageSrc.CacheOption = BitmapCacheOption.OnLoad;
-			imageSrc.EndInit();
-			QRImage.Source = imageSrc;
-			QRExitLabel.Content = "Click the QR code to exit.";
+			try {
+				// The server result is prefixed with the scheme, so it is treated as a
+				// scheme-relative address.
+				string path = "https:" + await NetworkPrinter.GetQRCode(id);
+				BitmapImage imageSrc = new BitmapImage();
+				imageSrc.BeginInit();
+				imageSrc.UriSource = new Uri(path);
+				// OnLoad reads the whole image when initialisation ends instead of keeping the
+				// source open.
+				imageSrc.CacheOption = BitmapCacheOption.OnLoad;
+				imageSrc.EndInit();
+				QRImage.Source = imageSrc;
+				QRExitLabel.Content = "Click the QR code to exit.";
+			}
+			catch (Exception) {
+				QRExitLabel.Content = "Could not load the QR code.";
+			}
 		}
 
 		public void UpdateQRText(State newState)

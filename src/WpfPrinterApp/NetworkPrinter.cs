@@ -148,19 +148,29 @@ namespace WpfPrinterApp
         }
 
         /// <summary>
-        /// async void, so callers cannot await completion or observe failures. It does nothing once
-        /// an id exists.
+        /// async void, so callers cannot await completion; a failure is logged. It does nothing
+        /// once an id exists.
         /// </summary>
         public static async void RegisterPrinter()
         {
             if (Id != 0) return;
 
-            var response = await http.PostAsync(INIT, null);
-            var registerResult = await response.Content.ReadAsStringAsync();
+            int id;
+            string prvt;
+            try
+            {
+                var response = await http.PostAsync(INIT, null);
+                var registerResult = await response.Content.ReadAsStringAsync();
 
-            dynamic j = JsonConvert.DeserializeObject(registerResult);
-            int id = (int)j.identifier;
-            string prvt = (string)j.private_key;
+                dynamic j = JsonConvert.DeserializeObject(registerResult);
+                id = (int)j.identifier;
+                prvt = (string)j.private_key;
+            }
+            catch (Exception e)
+            {
+                Debugger.Log("Failed to register the printer {0}", e.Message);
+                return;
+            }
 
             // Written to disk before updating the store so that the next start finds the id and
             // skips registration.
@@ -223,7 +233,14 @@ namespace WpfPrinterApp
         /// </summary>
         public static async void GcodeFinished()
         {
-            await http.GetAsync(GCODEDONE);
+            try
+            {
+                await http.GetAsync(GCODEDONE);
+            }
+            catch (Exception e)
+            {
+                Debugger.Log("Failed to report the gcode done {0}", e.Message);
+            }
         }
 
         /// <summary>
@@ -274,11 +291,18 @@ namespace WpfPrinterApp
         }
 
         /// <summary>
-        /// The next job is queried only after the finish POST completes.
+        /// The next job is queried only after the finish POST completes or fails.
         /// </summary>
         public static async void FinishPrint()
         {
-            await http.PostAsync(FINISH, null);
+            try
+            {
+                await http.PostAsync(FINISH, null);
+            }
+            catch (Exception e)
+            {
+                Debugger.Log("Failed to report the print done {0}", e.Message);
+            }
             QueryNextPrint();
         }
     }

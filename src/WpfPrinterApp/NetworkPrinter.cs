@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using ReduxWPF;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -220,7 +221,7 @@ namespace WpfPrinterApp
             {
                 // Status is "Printing" only while current_print_status is "present", and "Idle"
                 // otherwise. The hello endpoint carries the same query.
-                var res = await http.GetStringAsync((is_hello ? HELLO : PING) + $"?status={((string)Redux.S["network"]["current_print_status"] == "present" ? "Printing" : "Idle")}&progress={(float)Redux.S["printer"]["progress"]}");
+                var res = await http.GetStringAsync((is_hello ? HELLO : PING) + $"?status={((string)Redux.S["network"]["current_print_status"] == "present" ? "Printing" : "Idle")}&progress={((float)Redux.S["printer"]["progress"]).ToString(CultureInfo.InvariantCulture)}");
             }
             catch (Exception e)
             {

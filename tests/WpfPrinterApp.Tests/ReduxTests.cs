@@ -4,6 +4,8 @@ using Xunit;
 
 namespace WpfPrinterApp.Tests
 {
+    // The store is one static object, so the tests that set it up run one at a time.
+    [Collection("Redux")]
     public class ReduxTests
     {
         [Fact]

@@ -99,7 +99,7 @@ namespace PrinterInterface
             PrinterActions.PrintPaused( );
             // move up to be able to see the print and also move the head out of the way
             sp.SendCommand( "G91" );
-            sp.SendCommand( $"G1 Z10" );
+            sp.SendCommand( "G1 Z10" );
             sp.SendCommand( "G90" );
             // Returns when the status leaves Paused, either as Resume or Stopping.
             while (Status == PrinterStatus.Paused ) {
@@ -109,7 +109,7 @@ namespace PrinterInterface
             if ( Status == PrinterStatus.Resume ) {
                 // Lowers by the same 10 mm so the next file command starts at the original height.
                 sp.SendCommand( "G91" );
-                sp.SendCommand( $"G1 Z-10" );
+                sp.SendCommand( "G1 Z-10" );
                 sp.SendCommand( "G90" );
                 PrinterActions.PrintResumed( );
             }

@@ -77,22 +77,22 @@ namespace WpfPrinterApp
 		{
 			switch (action.Type) {
 			case "PRINTER_CONNECTED":
-				state["connected"] = (bool)true;
+				state["connected"] = true;
 				state["comport"] = (string)action.Payload;
 				break;
 			case "PRINTER_TEMP_UPDATE":
 				var args = (TemperatureEventArgs)action.Payload;
-				state["extruder_temperature"] = (float)args.ExtruderTemperature;
-				state["bed_temperature"] = (float)args.BedTemperature;
-				state["extruder_temperature_target"] = (float)args.ExtruderTemperatureTarget;
-				state["bed_temperature_target"] = (float)args.BedTemperatureTarget;
+				state["extruder_temperature"] = args.ExtruderTemperature;
+				state["bed_temperature"] = args.BedTemperature;
+				state["extruder_temperature_target"] = args.ExtruderTemperatureTarget;
+				state["bed_temperature_target"] = args.BedTemperatureTarget;
 				break;
 			case "RESET_PROGRESS":
-				state["progress"] = (float)0f;
+				state["progress"] = 0f;
 				break;
 			case "PRINTING_STARTED":
 				state["status"] = PrinterStatus.Printing;
-				state["progress"] = (float)0;
+				state["progress"] = 0f;
 				break;
 			case "PAUSE_PRINT":
 				state["status"] = PrinterStatus.Pausing;
@@ -119,13 +119,13 @@ namespace WpfPrinterApp
 				break;
 
 			case ACTION_INIT:
-				state["connected"] = (bool)false;
-				state["extruder_temperature"] = (float)0;
-				state["extruder_temperature_target"] = (float)0;
-				state["bed_temperature"] = (float)0;
-				state["bed_temperature_target"] = (float)0;
+				state["connected"] = false;
+				state["extruder_temperature"] = 0f;
+				state["extruder_temperature_target"] = 0f;
+				state["bed_temperature"] = 0f;
+				state["bed_temperature_target"] = 0f;
 				state["status"] = PrinterStatus.Idle;
-				state["progress"] = (float)0;
+				state["progress"] = 0f;
 				state["comport"] = "";
 				break;
 			}
@@ -459,7 +459,7 @@ namespace WpfPrinterApp
 		void SetProgress(float percent)
 		{
 			// Scales percent to pixels: 100% gives a 500-pixel bar, and 37.5% gives 187.5.
-			PercentageBar.Width = percent * (5f);
+			PercentageBar.Width = percent * 5f;
 			PercentageLabel.Content = percent + "%";
 		}
 

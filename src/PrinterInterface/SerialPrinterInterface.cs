@@ -74,7 +74,7 @@ namespace PrinterInterface
             SerialPort sp = null;
             foreach (var port in SerialPort.GetPortNames())
             {
-                var sb = new StringBuilder();;
+                var sb = new StringBuilder();
                 try
                 {
                     Debugger.Log($"Trying to connect on port {port}");
@@ -98,7 +98,7 @@ namespace PrinterInterface
                     // The port is returned closed; Connect opens it again.
                     return sp;
                 }
-                catch (Exception exception)
+                catch (Exception)
                 {
                     // A port counts as found only if some reply before the timeout contained "ok".
                     if (sb.ToString().Contains("ok"))
@@ -153,13 +153,9 @@ namespace PrinterInterface
 
         private void ClearInitialBuffer( ) {
             port.Write( "G117 Connected.\n" );
-            StringBuilder sb = new StringBuilder( );
             try {
-                string line = "";
                 // Stops at the first timeout, caught below, or the first temperature reply.
-                while ( ( line = ReadCmdNoTempBlock( port.ReadLine( ) ) ) != null ) {
-                    sb.Append( line );
-                }
+                while ( ReadCmdNoTempBlock( port.ReadLine( ) ) != null ) { }
             } catch { }
         }
 

@@ -221,7 +221,7 @@ namespace WpfPrinterApp
             {
                 // Status is "Printing" only while current_print_status is "present", and "Idle"
                 // otherwise. The hello endpoint carries the same query.
-                var res = await http.GetStringAsync((is_hello ? HELLO : PING) + $"?status={((string)Redux.S["network"]["current_print_status"] == "present" ? "Printing" : "Idle")}&progress={((float)Redux.S["printer"]["progress"]).ToString(CultureInfo.InvariantCulture)}");
+                await http.GetStringAsync((is_hello ? HELLO : PING) + $"?status={((string)Redux.S["network"]["current_print_status"] == "present" ? "Printing" : "Idle")}&progress={((float)Redux.S["printer"]["progress"]).ToString(CultureInfo.InvariantCulture)}");
             }
             catch (Exception e)
             {

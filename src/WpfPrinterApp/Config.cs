@@ -38,7 +38,7 @@ namespace WpfPrinterApp
             {"logoMode","default"},
         };
         /// <summary>
-        /// Null until assigned elsewhere at runtime.
+        /// Set by App from the first command-line argument; null when none is given.
         /// </summary>
         public static String PROGRAM_ID = null;
     }

@@ -316,8 +316,8 @@ namespace WpfPrinterApp
 		}
 
 		/// <summary>
-		/// Reducers and updaters must be registered before Redux.Start, which presumably dispatches
-		/// INITIALIZE to fill the state.
+		/// Reducers and updaters must be registered before Redux.Start, which dispatches INITIALIZE
+		/// to fill the state.
 		/// </summary>
 		public MainWindow()
 		{	

@@ -100,17 +100,16 @@ namespace PrinterInterface
                 }
                 catch (Exception)
                 {
+                    sp.Close();
                     // A port counts as found only if some reply before the timeout contained "ok".
                     if (sb.ToString().Contains("ok"))
                     {
                         Debugger.Log($"Succeeded connection on port {port}");
-                        sp.Close();
                         return sp;
                     }
                     else
                     {
                         Debugger.Log($"Failed to connect on port {port}");
-                        sp.Close();
                     }
                 }
             }
